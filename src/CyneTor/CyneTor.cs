@@ -386,10 +386,10 @@ public class UART
         }
         else
         {
-            port_handle.PortName = portName;
-            port_handle.BaudRate = baudRate;
             try
             {
+                port_handle.PortName = portName;
+                port_handle.BaudRate = baudRate;
                 // Handlers are attached only after Open succeeds, so a failed open leaves none
                 // attached.
                 port_handle.Open();

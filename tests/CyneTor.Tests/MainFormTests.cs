@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Linq;
+using LM2RF_adapter;
+using Xunit;
+
+namespace CyneTor.Tests
+{
+    public class MainFormTests : SavedLanguageTest
+    {
+        [Fact]
+        public void Leica_M_at_50mm_lists_the_group_and_the_window_follows_the_language()
+        {
+            using (var form = new MainForm())
+            {
+                form.languageBox.SelectedIndex = 2;
+                form.mountBox.SelectedItem = "Leica M";
+                form.focalLengthBox.SelectedItem = "50";
+                form.apertureBox.SelectedItem = "1.4";
+
+                var expected = LensCatalog.Shared.Records
+                    .Where(r => LensCatalog.CategoriesInMount("Leica M").Contains(r.Category) && r.FocalLengthValue == 50);
+                Assert.Equal(expected.OrderBy(r => r.OfficialName), form.lensList.Items.Cast<LensCatalogRecord>().OrderBy(r => r.OfficialName));
+                Assert.Equal("Leica 50mm f/1.4", form.modelBox.Text);
+                Assert.Equal("Next stops: 2, 2.8, 4", form.nextStopsLabel.Text);
+
+                form.lensList.SelectedIndex = 1;
+                Assert.Equal("TTArtisan 50mm f/1.4 ASPH", form.modelBox.Text);
+
+                form.languageBox.SelectedIndex = 4;
+                Assert.Equal("CyneTor – Objektivadapter beschreiben", form.Text);
+                Assert.Equal("Verbinden", form.connectButton.Text);
+            }
+        }
+
+        [Fact]
+        public void The_help_page_of_every_language_is_in_the_build_output()
+        {
+            string output = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (var available in language.AvailableLanguages)
+                Assert.Contains("lang=\"" + available.Code + "\"", File.ReadAllText(Path.Combine(output, available.HelpFile)));
+        }
+    }
+}
