@@ -129,8 +129,9 @@ namespace LM2RF_adapter
         {
             focalLengthBox.Items.Clear();
             focalLengthBox.Items.AddRange(catalog.FocalLengthOptions(mountBox.Text).ToArray());
+            // Selecting the first focal length fills the lens list through its own handler.
             if (focalLengthBox.Items.Count > 0) focalLengthBox.SelectedIndex = 0;
-            FillLensList();
+            else FillLensList();
         }
 
         private void FillLensList()
