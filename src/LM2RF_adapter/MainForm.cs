@@ -71,9 +71,16 @@ namespace LM2RF_adapter
             connectButton.Click += OnConnectClick;
             writeButton.Click += OnWriteClick;
             uart.msg = (text, args) => BeginInvoke(new Action(() => logBox.AppendText(text)));
-            // read_callback runs on the serial port's thread.
+            // read_callback runs on the serial port's thread where DataReceived calls Read().
             uart.read_callback = bytes => BeginInvoke(new Action(() =>
                 logBox.AppendText(BitConverter.ToString(bytes).Replace('-', ' ') + Environment.NewLine)));
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                // Mono never raises SerialPort.DataReceived, so there the window calls Read() itself.
+                var readTimer = new Timer { Interval = 100, Enabled = true };
+                readTimer.Tick += (s, e) => { if (uart.IsOpen) uart.Read(); };
+                Disposed += (s, e) => readTimer.Dispose();
+            }
             FormClosing += OnFormClosing;
 
             ApplyLanguage();

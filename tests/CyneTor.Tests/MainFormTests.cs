@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using LM2RF_adapter;
 using Xunit;
 
@@ -30,6 +33,28 @@ namespace CyneTor.Tests
                 form.languageBox.SelectedIndex = 4;
                 Assert.Equal("CyneTor – Objektivadapter beschreiben", form.Text);
                 Assert.Equal("Verbinden", form.connectButton.Text);
+            }
+        }
+
+        [Fact]
+        public void Connect_shows_the_bytes_the_device_sends_in_the_log()
+        {
+            using (var form = new MainForm())
+            using (var device = new SerialPort(Environment.GetEnvironmentVariable("DEVICE_PORT")))
+            {
+                form.Show();
+                device.Open();
+                form.portBox.Text = Environment.GetEnvironmentVariable("ADAPTER_PORT");
+                form.connectButton.PerformClick();
+                device.Write(new byte[] { 0x4F, 0x4B }, 0, 2);
+                for (int tries = 0; !form.logBox.Text.Contains("4F 4B") && tries < 100; tries++)
+                {
+                    Thread.Sleep(20);
+                    Application.DoEvents();
+                }
+                Assert.Contains("4F 4B", form.logBox.Text);
+                form.connectButton.PerformClick();
+                Assert.Equal("Connect", form.connectButton.Text);
             }
         }
 
