@@ -382,7 +382,7 @@ public class UART
     {
         if (port_handle.IsOpen)//if port is been connected
         {
-            port_handle.Close();
+            DisConnectPort();
         }
         else
         {

@@ -162,11 +162,13 @@ namespace LM2RF_adapter
                 string jsonContent = EmbeddedAssets.ReadAllText(langCode + ".json");
                 if (jsonContent == null) return;
 
-                var jsonDoc = JsonDocument.Parse(jsonContent);
-                // The old text set is cleared only after parsing succeeds, so a missing or
-                // malformed file keeps the previous language's text.
-                _localizationData.Clear();
-                LoadJsonData(jsonDoc.RootElement, "");
+                using (var jsonDoc = JsonDocument.Parse(jsonContent))
+                {
+                    // The old text set is cleared only after parsing succeeds, so a missing or
+                    // malformed file keeps the previous language's text.
+                    _localizationData.Clear();
+                    LoadJsonData(jsonDoc.RootElement, "");
+                }
             }
             catch (Exception)
             {
