@@ -42,6 +42,7 @@ namespace CyneTor.Tests
             using (var form = new MainForm())
             using (var device = new SerialPort(Environment.GetEnvironmentVariable("DEVICE_PORT")))
             {
+                form.languageBox.SelectedIndex = 2;
                 form.Show();
                 device.Open();
                 form.portBox.Text = Environment.GetEnvironmentVariable("ADAPTER_PORT");
