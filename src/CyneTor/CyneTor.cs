@@ -184,8 +184,7 @@ public class UART
         List<string> lsPorts = new List<string>();
         for (int i = 0; i < arrayPortClass.Length; i++)
         {
-            IntPtr pDevInfo = (IntPtr)INVALID_HANDLE_VALUE;
-            pDevInfo = SetupDiGetClassDevs(ref arrayPortClass[i], 0, IntPtr.Zero, flag[i]);
+            IntPtr pDevInfo = SetupDiGetClassDevs(ref arrayPortClass[i], 0, IntPtr.Zero, flag[i]);
             if (pDevInfo == (IntPtr)INVALID_HANDLE_VALUE)
             {
                 return retPortList;
@@ -208,7 +207,7 @@ public class UART
                    0x20000 | 0x19/*KEY_READ*/);
                 string strPortName = GetStringValue(pDevKey, "PortName");
                 RegCloseKey(pDevKey);
-                if (!string.IsNullOrEmpty(strPortName) && !strPortName.ToString().Contains("LPT") && lsPorts.IndexOf(strPortName) < 0)
+                if (!string.IsNullOrEmpty(strPortName) && !strPortName.Contains("LPT") && lsPorts.IndexOf(strPortName) < 0)
                 {
                     lsPorts.Add(strPortName);
                     Byte[] arrayPropertyBuffer = new Byte[MAX_DEV_LEN];
@@ -264,11 +263,10 @@ public class UART
     /// </summary>
     public static string GetStringValue(IntPtr hkey, string valName)
     {
-        int retval = 0;
         int lpType = 0;
         int lpData = 0;
 
-        retval = RegQueryValueEx(hkey, valName, null, ref lpType, null, ref lpData);
+        int retval = RegQueryValueEx(hkey, valName, null, ref lpType, null, ref lpData);
         if (retval == 0)
         {
             if (lpType == 1)
