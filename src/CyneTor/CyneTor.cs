@@ -196,8 +196,8 @@ public class UART
             DeviceInfoData.ClassGuid = System.Guid.Empty;
             DeviceInfoData.Reserved = IntPtr.Zero;
 
-            UInt32 i2 = 0;
-            while (SetupDiEnumDeviceInfo(pDevInfo, i2++, ref DeviceInfoData))
+            UInt32 memberIndex = 0;
+            while (SetupDiEnumDeviceInfo(pDevInfo, memberIndex++, ref DeviceInfoData))
             {
                 IntPtr pDevKey = SetupDiOpenDevRegKey(pDevInfo,
                    ref DeviceInfoData,
@@ -210,32 +210,32 @@ public class UART
                 if (!string.IsNullOrEmpty(strPortName) && !strPortName.Contains("LPT") && lsPorts.IndexOf(strPortName) < 0)
                 {
                     lsPorts.Add(strPortName);
-                    Byte[] arrayPropertyBuffer = new Byte[MAX_DEV_LEN];
+                    Byte[] friendlyNameBuffer = new Byte[MAX_DEV_LEN];
                     UInt32 RequiredSize = 0;
                     UInt32 RegType = 0;
                     if (!SetupDiGetDeviceRegistryPropertyW(pDevInfo, ref DeviceInfoData,
-                        SPDRP_FRIENDLYNAME, ref RegType, arrayPropertyBuffer,
+                        SPDRP_FRIENDLYNAME, ref RegType, friendlyNameBuffer,
                         MAX_DEV_LEN, IntPtr.Zero))
                     {
                         // On failure the buffer is replaced with zeros, so the matching field
                         // becomes an empty string rather than leftover bytes.
-                        arrayPropertyBuffer = new Byte[MAX_DEV_LEN];
+                        friendlyNameBuffer = new Byte[MAX_DEV_LEN];
                     }
 
-                    Byte[] arrayPropertyBuffer1 = new Byte[MAX_DEV_LEN];
+                    Byte[] descriptionBuffer = new Byte[MAX_DEV_LEN];
                     if (!SetupDiGetDeviceRegistryPropertyW(pDevInfo, ref DeviceInfoData,
-                        SPDRP_DEVICEDESC, ref RegType, arrayPropertyBuffer1,
+                        SPDRP_DEVICEDESC, ref RegType, descriptionBuffer,
                         MAX_DEV_LEN, IntPtr.Zero))
                     {
-                        arrayPropertyBuffer1 = new Byte[MAX_DEV_LEN];
+                        descriptionBuffer = new Byte[MAX_DEV_LEN];
                     }
 
-                    Byte[] arrayPropertyBuffer2 = new Byte[MAX_DEV_LEN];
+                    Byte[] hardwareIdBuffer = new Byte[MAX_DEV_LEN];
                     if (!SetupDiGetDeviceRegistryPropertyW(pDevInfo, ref DeviceInfoData,
-                        SPDRP_HARDWAREID, ref RegType, arrayPropertyBuffer2,
+                        SPDRP_HARDWAREID, ref RegType, hardwareIdBuffer,
                         MAX_DEV_LEN, IntPtr.Zero))
                     {
-                        arrayPropertyBuffer2 = new Byte[MAX_DEV_LEN];
+                        hardwareIdBuffer = new Byte[MAX_DEV_LEN];
                     }
 
                     PORT_INFO port_info_tmp;
@@ -243,9 +243,9 @@ public class UART
                     // first NUL is kept. For the hardware ID, only the first entry of the list
                     // survives.
                     port_info_tmp.port_name = strPortName.Split('\0').Length != 0 ? strPortName.Split('\0')[0] : "";
-                    string[] str_array = (new UnicodeEncoding()).GetString(arrayPropertyBuffer1).Split(new char[] { '\0' });
+                    string[] str_array = (new UnicodeEncoding()).GetString(descriptionBuffer).Split(new char[] { '\0' });
                     port_info_tmp.description = str_array.Length != 0 ? str_array[0] : "";
-                    str_array = (new UnicodeEncoding()).GetString(arrayPropertyBuffer2).Split(new char[] { '\0' });
+                    str_array = (new UnicodeEncoding()).GetString(hardwareIdBuffer).Split(new char[] { '\0' });
                     port_info_tmp.hardware_id = str_array.Length != 0 ? str_array[0] : "";
                     retPortList.Add(port_info_tmp);
                 }
