@@ -7,6 +7,8 @@ namespace LM2RF_adapter
 {
     public class LocalizationLanguage
     {
+        private const string LanguageIndexValue = "M2RFAdapter_AppLanguage";
+        private const string LanguageCodeValue = "M2RFAdapter_AppLanguageCode";
         private static readonly object _lock = new object();
         private static LocalizationLanguage _instance;
         public static LocalizationLanguage Instance
@@ -69,9 +71,6 @@ namespace LM2RF_adapter
         {
             try
             {
-                const string LanguageIndexValue = "M2RFAdapter_AppLanguage";
-                const string LanguageCodeValue = "M2RFAdapter_AppLanguageCode";
-
                 var savedCode = Registry.CurrentUser.GetValue(LanguageCodeValue, null);
                 // The code value takes precedence, so reordering AvailableLanguages doesn't change
                 // a saved choice.
@@ -139,8 +138,8 @@ namespace LM2RF_adapter
             _currentLanguage = languageIndex;
             try
             {
-                Registry.CurrentUser.SetValue("M2RFAdapter_AppLanguage", idx);
-                Registry.CurrentUser.SetValue("M2RFAdapter_AppLanguageCode", AvailableLanguages[idx].Code);
+                Registry.CurrentUser.SetValue(LanguageIndexValue, idx);
+                Registry.CurrentUser.SetValue(LanguageCodeValue, AvailableLanguages[idx].Code);
             }
             catch (Exception)
             {
