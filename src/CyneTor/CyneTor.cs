@@ -211,7 +211,6 @@ public class UART
                 {
                     lsPorts.Add(strPortName);
                     Byte[] friendlyNameBuffer = new Byte[MAX_DEV_LEN];
-                    UInt32 RequiredSize = 0;
                     UInt32 RegType = 0;
                     if (!SetupDiGetDeviceRegistryPropertyW(pDevInfo, ref DeviceInfoData,
                         SPDRP_FRIENDLYNAME, ref RegType, friendlyNameBuffer,
